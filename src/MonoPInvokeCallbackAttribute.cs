@@ -1,0 +1,12 @@
+using System;
+
+/// <summary>
+/// Marker attribute for static methods that native code calls back into; the constructor keeps
+/// nothing.
+/// </summary>
+public sealed class MonoPInvokeCallbackAttribute : Attribute
+{
+	public MonoPInvokeCallbackAttribute(Type type)
+	{
+	}
+}
