@@ -676,7 +676,7 @@ public class BoardController : MonoBehaviour {
 		Resources.UnloadUnusedAssets();
 		setBoardSize();
 		// Timer
-		if (_playerData.Type == (int) GameType.Timer) {
+		if (_playerData.Type == (int) GameType.Time) {
 			int diff = 0;
 			if (stageCount == 0) {
 				// Only the first timer board resets the clock. Later boards keep the remaining

@@ -1,0 +1,74 @@
+// Stand-in for the Unity engine: UI components, UnityEvents and drag events. Nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.Events
+{
+	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
+
+	/// <summary>Listeners added with AddListener are runtime ones, not serialized.</summary>
+	[Serializable]
+	public class UnityEvent
+	{
+		[NonSerialized] List<UnityAction> listeners = new List<UnityAction>();
+		public void AddListener(UnityAction call) { listeners.Add(call); }
+		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
+		public void RemoveAllListeners() { listeners.Clear(); }
+		public void Invoke() { foreach (UnityAction call in listeners.ToList()) call(); }
+	}
+
+	[Serializable]
+	public class UnityEvent<T0>
+	{
+		[NonSerialized] List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
+		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in listeners.ToList()) call(arg0); }
+	}
+}
+
+namespace UnityEngine.EventSystems
+{
+	public class PointerEventData { }
+
+	public interface IBeginDragHandler { void OnBeginDrag(PointerEventData eventData); }
+
+	public interface IEndDragHandler { void OnEndDrag(PointerEventData eventData); }
+}
+
+namespace UnityEngine.UI
+{
+	public class Text : Behaviour
+	{
+		public string text = "";
+		public Color color = Color.black;
+	}
+
+	public class Image : Behaviour
+	{
+		public Sprite sprite;
+		public Color color = Color.white;
+		public float fillAmount = 1f;
+		[SerializeField] Material materialAsset;
+		public Material material { get { return materialAsset ?? (materialAsset = new Material()); } set { materialAsset = value; } }
+	}
+
+	public class Button : Behaviour
+	{
+		public Events.UnityEvent onClick = new Events.UnityEvent();
+		public bool interactable = true;
+	}
+
+	public class Toggle : Behaviour
+	{
+		public bool isOn;
+	}
+
+	public class ScrollRect : Behaviour
+	{
+		public float horizontalNormalizedPosition;
+		public Vector2 velocity;
+	}
+}
