@@ -17,3 +17,17 @@ public class StartTest : Game
 		Assert.Empty(Loop.Errors);
 	}
 }
+
+public class TimeGameTest : Game
+{
+	[Fact]
+	public void PairsClearAndScoreUntilTimeRunsOut()
+	{
+		StartPlay();
+		int before = Tiles().Length;
+		MatchPair();
+		Assert.Equal(before - 2, Tiles().Length);
+		Loop.Run(1f);
+		Assert.NotEqual("0", Get<Score>()._scoreText.text);
+	}
+}
