@@ -121,6 +121,7 @@ public static class Program
 					.Select(c => tiles.FirstOrDefault(t => t.Column == c && t.Row == row)?.name ?? "..")));
 			}
 		}
+		if (name != null && !Find(name).activeInHierarchy) Console.WriteLine(Describe(Find(name).transform) + " (inactive)");
 		foreach (GameObject g in name == null ? Loop.Roots() : new[] { Find(name) }) {
 			foreach (Transform t in g.GetComponentsInChildren<Transform>(false)) {
 				if (!tiles.Any(tile => t.IsChildOf(tile.transform))) Console.WriteLine(Describe(t));

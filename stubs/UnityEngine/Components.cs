@@ -14,10 +14,9 @@ namespace UnityEngine
 		public float volume = 1f, pitch = 1f;
 		/// <summary>Stand-in record: the names of the clips played, in order.</summary>
 		[NonSerialized] public List<string> played = new List<string>();
-		public bool isPlaying { get; private set; }
 
-		public void Play() { isPlaying = true; played.Add(clip.name); }
-		public void Stop() { isPlaying = false; }
+		public void Play() { played.Add(clip.name); }
+		public void Stop() { }
 		public void PlayOneShot(AudioClip c) { played.Add(c.name); }
 		public void PlayOneShot(AudioClip c, float volumeScale) { played.Add(c.name); }
 	}
@@ -65,7 +64,6 @@ namespace UnityEngine
 
 	public class Camera : Behaviour
 	{
-		public bool orthographic = true;
 		public float orthographicSize = 5f;
 
 		public static Camera main {
@@ -140,15 +138,13 @@ namespace UnityEngine
 		public static void Vertex3(float x, float y, float z) { drawn.Add(new Vector3(x, y, z)); }
 	}
 
-	public class YieldInstruction { }
-
-	public class WaitForSeconds : YieldInstruction
+	public class WaitForSeconds
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public class WaitForEndOfFrame : YieldInstruction { }
+	public class WaitForEndOfFrame { }
 
 	public class PropertyAttribute : Attribute { }
 

@@ -316,7 +316,7 @@ namespace UnityEngine
 		public static float deltaTime { get; internal set; } = 1f / 60f;
 	}
 
-	public enum KeyCode { None, Escape }
+	public enum KeyCode { Escape }
 
 	public static class Input
 	{
