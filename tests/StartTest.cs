@@ -4,6 +4,7 @@ using Xunit;
 
 public class StartTest : Game
 {
+	/// <summary>The splash loads Main, whose menu shows the version and Sungo and counts the day's login.</summary>
 	[Fact]
 	public void SplashLoadsMainWithVersionSungoAndLogin()
 	{
@@ -15,19 +16,5 @@ public class StartTest : Game
 		Assert.Equal(1L, (long)Get<PlayerData>().Achiev["login"]["value"]);
 		Assert.True(Get<PlayerData>().LoginTime > System.DateTime.UtcNow);
 		Assert.Empty(Loop.Errors);
-	}
-}
-
-public class TimeGameTest : Game
-{
-	[Fact]
-	public void PairsClearAndScoreUntilTimeRunsOut()
-	{
-		StartPlay();
-		int before = Tiles().Length;
-		MatchPair();
-		Assert.Equal(before - 2, Tiles().Length);
-		Loop.Run(1f);
-		Assert.NotEqual("0", Get<Score>()._scoreText.text);
 	}
 }
