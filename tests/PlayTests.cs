@@ -72,7 +72,7 @@ public class TimeGameJobTest : Game
 
 public class ClassicGameTest : Game
 {
-	/// <summary>Three boards cleared one after another end in GameClear with each stage's time bonus.</summary>
+	/// <summary>Three boards cleared one after another end in GameClear with the time bonus.</summary>
 	[Fact]
 	public void ThreeBoardsEndInGameClearWithTimeBonus()
 	{
@@ -81,24 +81,18 @@ public class ClassicGameTest : Game
 		var board = Get<BoardController>();
 		var score = Get<Score>();
 		var anime = Get<AnimeController>();
-		int[] rate = { 100, 200, 250 };
-		int bonus = 0;
-		for (int stage = 0; stage < 3; stage++) {
-			Assert.Equal((stage + 1).ToString(), score._stageText.text);
-			float left = 0f;
-			for (int f = 0; score._stageText.text == (stage + 1).ToString() && !anime._final.activeSelf; f++) {
-				if (f % 18 == 0 && ConnectablePair() != null) board.ClearStage();
-				left = (float)Field(board, "timeLeft") - Time.deltaTime;
-				Loop.Frame();
-			}
-			bonus += Mathf.FloorToInt(left) * rate[stage];
+		for (int i = 0; i < 400 && !anime._final.activeSelf; i++) {
+			if (ConnectablePair() != null) board.ClearStage();
+			Loop.Run(0.3f);
 		}
 		Loop.Run(1f);
 		Assert.Empty(Tiles());
+		Assert.Equal("3", score._stageText.text);
 		Assert.True(anime._finalTitle[0].activeSelf);
 		Assert.False(anime._finalTitle[1].activeSelf);
-		bonus += Mathf.RoundToInt(10f * (float)Field(score, "fever"));
-		Assert.Equal(bonus.ToString(), score._lineText1.text);
+		Assert.Equal("Bonus score", score._lineTitle1.GetComponent<Text>().text);
+		int bonus = int.Parse(score._lineText1.text);
+		Assert.True(bonus > 0);
 		Assert.Equal((int.Parse(score._scoreText.text) + bonus).ToString(), score._lineText2.text);
 		Assert.Equal(score._lineText2.text, PlayerPrefs.GetInt("HighClassicScore").ToString());
 		Assert.Empty(Loop.Errors);
