@@ -12,7 +12,7 @@ public static class Scenes
 	// Array sizes, by field name, where the code indexes them.
 	static readonly Dictionary<string, int> sizes = new Dictionary<string, int> {
 		{ "_popup", 6 }, { "_gameType", 2 }, { "_background", 2 }, { "_uibackground", 2 }, { "_skybackground", 2 },
-		{ "_toolPlus", 3 }, { "_toolCount", 3 }, { "toolItemText", 3 }, { "_newHint", 2 }, { "_settingButton", 2 },
+		{ "_toolPlus", 3 }, { "_toolCount", 3 }, { "_newHint", 2 }, { "_settingButton", 2 },
 		{ "achievLv", 5 },
 	};
 
@@ -202,7 +202,7 @@ public static class Scenes
 	}
 
 	/// <summary>A new object under parent, then its components, so that nothing wakes before it is placed.</summary>
-	public static GameObject Make(string name, Transform parent, params Type[] types)
+	static GameObject Make(string name, Transform parent, params Type[] types)
 	{
 		var go = new GameObject(name, types.Where(t => t == typeof(RectTransform)).ToArray());
 		if (parent != null) go.transform.SetParent(parent, false);
@@ -230,13 +230,13 @@ public static class Scenes
 			Type t = f.FieldType;
 			object value = f.GetValue(c);
 			if (one.TryGetValue(t, out Component single)) {
-				if (value == null || (value is UnityEngine.Object o && !o)) f.SetValue(c, single);
+				if (value == null) f.SetValue(c, single);
 			} else if (t.IsArray && (value == null || ((Array)value).Length == 0) && Part(t.GetElementType())) {
 				int n = sizes.TryGetValue(f.Name, out int size) ? size : 1;
 				Array parts = Array.CreateInstance(t.GetElementType(), n);
 				for (int i = 0; i < n; i++) parts.SetValue(NewPart(f.Name + i, t.GetElementType(), parent), i);
 				f.SetValue(c, parts);
-			} else if (Part(t) && (value == null || (value is UnityEngine.Object o && !o))) {
+			} else if (Part(t) && value == null) {
 				f.SetValue(c, NewPart(f.Name, t, parent));
 			}
 		}
