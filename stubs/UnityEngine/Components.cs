@@ -32,8 +32,6 @@ namespace UnityEngine
 		public float speed = 1f;
 		/// <summary>Stand-in record: the triggers set, in order.</summary>
 		[NonSerialized] public List<string> triggers = new List<string>();
-		/// <summary>Stand-in record: the state last played.</summary>
-		[NonSerialized] public string state = "";
 		[NonSerialized] List<(string trigger, float seconds, Action call)> events = new List<(string, float, Action)>();
 		int stateHash;
 		float stateTime;
@@ -51,7 +49,7 @@ namespace UnityEngine
 		}
 
 		public void ResetTrigger(string name) { triggers.Remove(name); }
-		public void Play(string name) { state = name; stateHash = name.GetHashCode(); stateTime = 0; }
+		public void Play(string name) { stateHash = name.GetHashCode(); stateTime = 0; }
 		public void Play(int hash, int layer, float normalizedTime) { stateHash = hash; stateTime = normalizedTime; }
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer) { return new AnimatorStateInfo { nameHash = stateHash, normalizedTime = stateTime }; }
 		public void Update(float deltaTime) { }
@@ -120,9 +118,7 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		public Color color = Color.white;
-		/// <summary>Stand-in record: how many times a pass was set.</summary>
-		[NonSerialized] public int passes;
-		public bool SetPass(int pass) { passes++; return true; }
+		public bool SetPass(int pass) { return true; }
 	}
 
 	public static class GL
