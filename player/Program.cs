@@ -118,7 +118,7 @@ public static class Program
 			int rows = Size(board, "BoardRow"), columns = Size(board, "BoardCol");
 			for (int row = rows - 1; row >= 0; row--) {
 				Console.WriteLine(string.Join(" ", Enumerable.Range(0, columns)
-					.Select(c => tiles.FirstOrDefault(t => t.Column == c && t.Row == row)?.name ?? "..")));
+					.Select(c => Mark(tiles.FirstOrDefault(t => t.Column == c && t.Row == row)))));
 			}
 		}
 		if (name != null && !Find(name).activeInHierarchy) Console.WriteLine(Describe(Find(name).transform) + " (inactive)");
@@ -127,6 +127,13 @@ public static class Program
 				if (!tiles.Any(tile => t.IsChildOf(tile.transform))) Console.WriteLine(Describe(t));
 			}
 		}
+	}
+
+	/// <summary>A tile's name, then * where its hint is on and + where it is selected.</summary>
+	static string Mark(AnimalController tile)
+	{
+		if (tile == null) return "..";
+		return tile.name + (tile._hint.activeSelf ? "*" : "") + (tile._select.activeSelf ? "+" : "");
 	}
 
 	static bool IsChildOf(this Transform t, Transform parent)

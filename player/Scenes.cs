@@ -121,6 +121,13 @@ public static class Scenes
 		Make("MusicOff", sound._soundBtn.transform);
 		sound._musics = Resources.LoadAll<AudioClip>("Sound/Music");
 
+		// Objects that a scene keeps off until the code turns them on.
+		reward._buttonBlock = Make("_buttonBlock", reward.transform);
+		reward._buttonBlock.SetActive(false);
+		GameObject waiting = Make("waitingUI", store.transform);
+		waiting.SetActive(false);
+		Set(store, "waitingUI", waiting);
+
 		// The store.
 		GameObject storeUI = Make("StoreUI", store.transform);
 		storeUI.SetActive(false);
@@ -166,6 +173,16 @@ public static class Scenes
 		layout.dimension = new Vector2(1, 1);
 		layout.scrollSnap = (RectTransform)scroll.transform;
 		for (int i = 0; i < 4; i++) Make("Page" + i, layout.transform, typeof(RectTransform));
+		GameObject dots = Make("PageDots", rules.transform, typeof(ToggleGroup), typeof(ToggleItemList));
+		var toggles = new List<Toggle>();
+		for (int i = 0; i < 4; i++) {
+			Toggle dot = Make("Dot" + i, dots.transform, typeof(Toggle)).GetComponent<Toggle>();
+			dot.group = dots.GetComponent<ToggleGroup>();
+			dot.isOn = i == 0;
+			toggles.Add(dot);
+		}
+		Set(dots.GetComponent<ToggleItemList>(), "toggleItemList", toggles);
+		snap.onEndSnap.AddListener(dots.GetComponent<ToggleItemList>().SetToggleOn);
 		game._ruleCloseBtn = Make("_ruleCloseBtn", rules.transform);
 
 		// Prefabs, assets outside the scene.

@@ -137,7 +137,7 @@ public class SettingsTest : Game
 
 public class RulePagesTest : Game
 {
-	/// <summary>A new player sees the rules; dragging hides the close button, a snap moves a page and reports it.</summary>
+	/// <summary>A new player sees the rules; dragging hides the close button, a snap moves a page, reports it and moves the page dot.</summary>
 	[Fact]
 	public void SnapMovesPageAndReportsIt()
 	{
@@ -158,6 +158,7 @@ public class RulePagesTest : Game
 		Assert.Equal(1 / 3f, snap.GetComponent<ScrollRect>().horizontalNormalizedPosition, 3);
 		Assert.True(game._ruleCloseBtn.activeSelf);
 		Assert.Contains("State:Main:RulePage1", output.ToString());
+		Assert.Equal(new[] { false, true, false, false }, game._ruleUI.GetComponentsInChildren<Toggle>(true).Select(t => t.isOn));
 		Assert.Empty(Loop.Errors);
 	}
 }

@@ -63,7 +63,22 @@ namespace UnityEngine.UI
 
 	public class Toggle : Behaviour
 	{
-		public bool isOn;
+		ToggleGroup m_Group;
+		bool m_IsOn;
+		public ToggleGroup group { get { return m_Group; } set { m_Group = value; value?.toggles.Add(this); } }
+		// Turning one toggle of a group on turns the others off.
+		public bool isOn {
+			get { return m_IsOn; }
+			set {
+				m_IsOn = value;
+				if (value && m_Group != null) foreach (Toggle other in m_Group.toggles) if (other != this) other.m_IsOn = false;
+			}
+		}
+	}
+
+	public class ToggleGroup : Behaviour
+	{
+		internal readonly List<Toggle> toggles = new List<Toggle>();
 	}
 
 	public class ScrollRect : Behaviour
