@@ -13,8 +13,7 @@ namespace Soomla.Store {
 	}
 
 	public abstract class VirtualItem {
-		public string Name, Description, ItemId;
-		protected VirtualItem(string name, string description, string itemId) { Name = name; Description = description; ItemId = itemId; }
+		protected VirtualItem(string name, string description, string itemId) { }
 	}
 
 	public class VirtualCurrency : VirtualItem {

@@ -227,16 +227,6 @@ namespace UnityEngine
 			if (worldPositionStays) position = world;
 			Loop.HierarchyChanged(go, was);
 		}
-
-		internal void Replace(Transform other)
-		{
-			parentTransform = other.parentTransform;
-			localPosition = other.localPosition;
-			localScale = other.localScale;
-			if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(other)] = this;
-			children.AddRange(other.children);
-			foreach (Transform c in children) c.parentTransform = this;
-		}
 	}
 
 	public class RectTransform : Transform
