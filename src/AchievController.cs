@@ -75,6 +75,7 @@ public class AchievController : MonoBehaviour {
 		} else {
 			achievBar.SetActive (false);
 			achievButton.SetActive (true);
+			this.achievButton.GetComponent<Button>().onClick.RemoveAllListeners ();
 			this.achievButton.GetComponent<Button>().onClick.AddListener (delegate {
 				soundController.PlayUISFX("Pause_button");
 				GA.API.Design.NewEvent("State:Popup:AchievPopReward"+key);

@@ -239,7 +239,7 @@ public class BoardController : MonoBehaviour {
 		}
 		// Combo decays only outside fever. During fever the combo holds, and FeverEnd restarts its
 		// window.
-		if (!feverMode && combo > 0) {
+		if (!feverMode && comboTime > 0f) {
 			comboTime -= Time.deltaTime;
 			if (comboTime <= 0f) {
 				combo = 0;
@@ -329,6 +329,7 @@ public class BoardController : MonoBehaviour {
 
 	#region Play
 	public void StartGame() {
+		screenSleepTime = Screen.sleepTimeout;
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
 		setPopup(false);
 		stageCount = 0;
@@ -366,9 +367,6 @@ public class BoardController : MonoBehaviour {
 	}
 
 	public IEnumerator StartPlay() {
-		// This stores the sleep timeout that StartGame already set to NeverSleep, and ExitPlay
-		// restores whatever was stored.
-		screenSleepTime = Screen.sleepTimeout;
 		_adMgr.onInterstitialClosed.RemoveListener(StartGo);
 		Invoke("ShowBanner", DELAYSHOWBANNER);
 		resetUI();
@@ -1107,7 +1105,7 @@ public class BoardController : MonoBehaviour {
 					else { rightLine = false; }
 				} else {
 					for (int k = minR; k < maxR; k++) {
-						if (tmpCol == bCol && k == bRow) {
+						if ((tmpCol == bCol && k == bRow) || (tmpCol == aCol && k == aRow)) {
 							continue;
 						}
 						if (animalInfo[tmpCol,k]._status != Status.Empty) {
@@ -1177,7 +1175,7 @@ public class BoardController : MonoBehaviour {
 					else { downLine = false; }
 				} else {
 					for (int k = minC; k < maxC; k++) {
-						if (k == bCol && tmpRow == bRow) {
+						if ((k == bCol && tmpRow == bRow) || (k == aCol && tmpRow == aRow)) {
 							continue;
 						}
 						if (animalInfo[k,tmpRow]._status != Status.Empty) {

@@ -51,12 +51,13 @@ public class Common{
 	public static bool CheckDeviceIsTablet()
 	{
 		bool isTablet = false;
-		// Screen.dpi can be 0 on some devices, which makes these infinite and reports a tablet.
+		// Screen.dpi can be 0 on some devices, which makes these infinite, so such a device is not
+		// counted as a tablet.
 		float _screenWidth = Screen.width/Screen.dpi;
 		float _screenHeight = Screen.height/Screen.dpi;
 		// Diagonal in inches; 6 inches or more counts as a tablet.
 		float _screenSize = Mathf.Sqrt(Mathf.Pow(_screenWidth,2)+Mathf.Pow(_screenHeight,2));
-		if (_screenSize >= 6) {
+		if (Screen.dpi > 0 && _screenSize >= 6) {
 			isTablet = true;
 		}else {
 			isTablet = false;

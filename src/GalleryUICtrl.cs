@@ -20,7 +20,7 @@ public class GalleryUICtrl : MonoBehaviour {
     {
         List<string> animalList = playerData.GetAnimalList();
 
-        if (unlockAnimalCount == 0)
+        if (itemCtrls.Count == 0)
         {
             int animalCount = playerData.GetAllAnimalCount();
             for (int i = 0; i < animalCount; i++)

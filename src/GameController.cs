@@ -41,6 +41,7 @@ public class GameController : MonoBehaviour {
 
 	private bool playing;
 	private bool showQuit;
+	private IEnumerator checkVideo;
 	private GameType gameType;
 	private int[] toolPrice;
 	/// <summary>
@@ -85,7 +86,7 @@ public class GameController : MonoBehaviour {
 		_newVersionUI.SetActive(false);
 		_videoBtn.SetActive(false);
 		_giftBtn.SetActive(false);
-		StartCoroutine(CheckVideo());
+		StartCoroutine(checkVideo = CheckVideo());
 		// Runs asynchronously; the new-version panel may appear later.
 		CheckAppVersion();
 	}
@@ -134,8 +135,7 @@ public class GameController : MonoBehaviour {
 			anim.enabled = false;
 			_pauseStateInfo.Add(anim.GetCurrentAnimatorStateInfo(0));
 		}
-		// StopCoroutine with a new enumerator does not stop the running CheckVideo instance.
-		StopCoroutine(CheckVideo());
+		StopCoroutine(checkVideo);
 		GA.API.Design.NewEvent("State:Main:Play");
 	}
 
@@ -144,7 +144,8 @@ public class GameController : MonoBehaviour {
 		playing = false;
 		EnableMain(true);
 		_animeController.LeaveGame();
-		StopCoroutine(CheckVideo());
+		StopCoroutine(checkVideo);
+		StartCoroutine(checkVideo = CheckVideo());
 	}
 
 	public void EnableMain(bool val)
@@ -371,7 +372,7 @@ public class GameController : MonoBehaviour {
 			// The version defaults to 0.0.0, so a missing field never shows the update panel.
 			Dictionary<string, object> jsondata = Json.Deserialize(www.text) as Dictionary<string, object>;
 			object vobj = null;
-			if (jsondata.TryGetValue("version", out vobj)) {
+			if (jsondata != null && jsondata.TryGetValue("version", out vobj)) {
 				if (vobj!=null)
 					version = vobj.ToString();
 			}

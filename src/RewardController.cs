@@ -110,7 +110,7 @@ public class RewardController : MonoBehaviour {
     /// </summary>
     string getQuestname() {
         string questname = _playerData.Quest;
-        if (questname.Contains("matchtype")) {
+        if (questname.Contains("-")) {
             string[] questData = _playerData.Quest.Split('-');
             questname = questData[0];
         }
@@ -226,8 +226,8 @@ public class RewardController : MonoBehaviour {
             var reward = info["reward"] as Dictionary<string, object>;
             _rewardPanelImg.sprite = rewardSprites[ reward["type"].ToString() ];
             _rewardPanelCount.text = "x" + reward["value"].ToString();
-            // Each call adds another listener. The listeners are cleared only when the reward is
-            // claimed.
+            // Listeners left by a panel that was not claimed are cleared first.
+            _rewardPanelBtn.onClick.RemoveAllListeners();
             _rewardPanelBtn.onClick.AddListener(() => { InGameClaimQuestReward(); });
             return true;
         }
@@ -411,6 +411,7 @@ public class RewardController : MonoBehaviour {
 			_rewardPanelCount.text = string.Empty;
 		}
         // The listener is removed in ClaimAchievReward, even when the claim does nothing.
+        _rewardPanelBtn.onClick.RemoveAllListeners();
         _rewardPanelBtn.onClick.AddListener(() => { ClaimAchievReward(type); });
         _rewardPanel.SetActive(true);
     }

@@ -87,7 +87,10 @@ public class ScrollSnap : MonoBehaviour, IBeginDragHandler, IEndDragHandler
         int newindex = currindex + indexdiff;
         // An index outside 0 to count is ignored, and nothing happens.
         if (newindex >= 0 && newindex <= count) {
-            StartCoroutine(SnapTo(newindex));
+            if (snapCoroutine != null) {
+                StopCoroutine(snapCoroutine);
+            }
+            snapCoroutine = StartCoroutine(SnapTo(newindex));
         }
     }
 

@@ -234,12 +234,12 @@ public class SoundController : MonoBehaviour {
         }
         if(name == "Timer")
         {
-            fadingCoroutine = FadeAudio(audio, 1f, 0f, fadeTime);
+            fadingCoroutine = FadeAudio(audio, audio.volume, 0f, fadeTime);
             StartCoroutine(fadingCoroutine);
         }
         else
         {
-            StartCoroutine(FadeAudio(audio, 1f, 0f, fadeTime));
+            StartCoroutine(FadeAudio(audio, audio.volume, 0f, fadeTime));
             StartCoroutine(FadeMusic(0,MusicVolume,2f,0.075f));
         }
 
@@ -256,12 +256,11 @@ public class SoundController : MonoBehaviour {
     {
         float f = 0f;
         float step = 1 / fadeTime;
-        float frameLerp = step * Time.deltaTime;
         while (f <= 1)
         {
-            f += frameLerp;
+            f += step * Time.deltaTime;
             audio.volume = Mathf.Lerp(start, end, f);
-            yield return new WaitForSeconds(Time.deltaTime);
+            yield return null;
         }
         if (end <= 0)
         {

@@ -70,7 +70,7 @@ public class VideoGiftTest : Game
 
 public class GalleryTest : Game
 {
-	/// <summary>Owned animals show their sprite and name; the others stay blank.</summary>
+	/// <summary>Owned animals show their sprite and name; the others stay blank; reopening adds no items, even with no animals.</summary>
 	[Fact]
 	public void OwnedAnimalsShowSpriteAndName()
 	{
@@ -82,6 +82,12 @@ public class GalleryTest : Game
 		Assert.Equal("Cat", items[0].langCtrl.GetComponent<Text>().text);
 		Assert.Equal("20", items[19].img.sprite.name);
 		Assert.Null(items[20].img.sprite);
+		Get<PlayerData>().GetAnimalList().Clear();
+		for (int i = 0; i < 2; i++) {
+			gallery.gameObject.SetActive(false);
+			gallery.gameObject.SetActive(true);
+		}
+		Assert.Equal(25, gallery.gameObject.GetComponentsInChildren<GalleryItemUICtrl>(true).Length);
 		Assert.Empty(Loop.Errors);
 	}
 }
@@ -137,7 +143,7 @@ public class SettingsTest : Game
 
 public class RulePagesTest : Game
 {
-	/// <summary>A new player sees the rules; dragging hides the close button, a snap moves a page, reports it and moves the page dot.</summary>
+	/// <summary>A new player sees the rules; dragging hides the close button, a snap moves a page, reports it and moves the page dot; a snap during a snap replaces it.</summary>
 	[Fact]
 	public void SnapMovesPageAndReportsIt()
 	{
@@ -159,6 +165,19 @@ public class RulePagesTest : Game
 		Assert.True(game._ruleCloseBtn.activeSelf);
 		Assert.Contains("State:Main:RulePage1", output.ToString());
 		Assert.Equal(new[] { false, true, false, false }, game._ruleUI.GetComponentsInChildren<Toggle>(true).Select(t => t.isOn));
+		output = new StringWriter();
+		Console.SetOut(output);
+		try {
+			snap.SnapByDiff(1);
+			Loop.Run(0.6f);
+			snap.SnapByDiff(1);
+			Loop.Run(1.1f);
+		} finally {
+			Console.SetOut(console);
+		}
+		Assert.Equal(1f, snap.GetComponent<ScrollRect>().horizontalNormalizedPosition, 3);
+		Assert.DoesNotContain("State:Main:RulePage2", output.ToString());
+		Assert.Contains("State:Main:RulePage3", output.ToString());
 		Assert.Empty(Loop.Errors);
 	}
 }

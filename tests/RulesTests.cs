@@ -69,7 +69,7 @@ public class PathRuleTest : RuleGame
 			.Invoke(Get<BoardController>(), new object[] { ac, ar, bc, br });
 	}
 
-	/// <summary>Adjacent, straight (open and blocked), one and two turns and around the edge join; three turns do not.</summary>
+	/// <summary>Adjacent, straight (open and blocked), one and two turns and around the edge join; three turns do not; a straight line has no corners, whichever end is first.</summary>
 	[Fact]
 	public void PathsOfAtMostTwoTurns()
 	{
@@ -82,13 +82,18 @@ public class PathRuleTest : RuleGame
 		Assert.True(Joins(3, 0, 6, 0));
 		Assert.True(Joins(0, 2, 0, 6));
 		Assert.False(Joins(1, 1, 5, 5, 2, 1, 3, 1, 3, 2, 3, 3, 4, 3, 5, 3, 5, 4));
+		IList line = (IList)Field(Get<BoardController>(), "lineArray");
+		Assert.True(Joins(3, 2, 3, 5, 3, 3, 3, 4));
+		Assert.Equal(2, line.Count);
+		Assert.True(Joins(1, 3, 5, 3, 1, 2, 2, 2, 3, 2, 4, 2, 5, 2, 2, 3, 3, 3, 4, 3));
+		Assert.Equal(2, line.Count);
 		Assert.Empty(Loop.Errors);
 	}
 }
 
 public class ScoringRuleTest : RuleGame
 {
-	/// <summary>MakePair multiplies base, combo, fever, level and stage; fever starts at a full bar and ends; combos need 3.5 s.</summary>
+	/// <summary>MakePair multiplies base, combo, fever, level and stage; fever starts at a full bar and ends; combos need 3.5 s, also after a first pair.</summary>
 	[Fact]
 	public void ProductFeverAndComboWindow()
 	{
@@ -117,6 +122,11 @@ public class ScoringRuleTest : RuleGame
 		Loop.Run(3.6f);
 		Assert.Equal(0, (int)Field(board, "combo"));
 		Assert.False(board._combo.activeSelf);
+		MatchPair();
+		Loop.Run(3.6f);
+		WaitPlay();
+		MatchPair();
+		Assert.Equal(0, (int)Field(board, "combo"));
 		Assert.Empty(Loop.Errors);
 	}
 }
