@@ -807,7 +807,7 @@ public class BoardController : MonoBehaviour {
 	}
 
 	public void UpdatePopupText() {
-		if (_popup[2].activeSelf) {
+		if (_popup[(int) Popup.Purchase].activeSelf) {
 			// This assumes _popupText still holds the number written by setPopup.
 			int cost = int.Parse(_popupText.text);
 			if (_playerData.Sungo < cost) {
@@ -920,7 +920,7 @@ public class BoardController : MonoBehaviour {
 		// This depends on ToolType values matching TOOL_PRICE indices: Shuffle is 0, then ShowPair
 		// and AddTime.
 		_playerData.Sungo -= TOOL_PRICE[(int)stoneType];
-		if ((int) stoneType == 0) {
+		if (stoneType == ToolType.Shuffle) {
 			_playerData.ToolShuffle += 10;
 			key += "Shuffle";
 		} else if (stoneType == ToolType.ShowPair) {

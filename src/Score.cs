@@ -18,7 +18,7 @@ public class Score : MonoBehaviour {
     /// <summary>
     /// One frame at 60 fps, so an empty or full bar snaps instead of easing.
     /// </summary>
-    private const float FeverEdgePeriod = 0.016666668f;
+    private const float FeverEdgePeriod = 1f / 60f;
     private bool isPlay;
     private bool feverOn;
     private int playerlevel;    // 玩家等級
@@ -78,7 +78,7 @@ public class Score : MonoBehaviour {
                 }
             }
         }
-        TweenFever(fever == 0 ? FeverEdgePeriod : 1f);
+        TweenFever(fever == 0 ? FeverEdgePeriod : FeverDecPeriod);
     }
 
     void TweenFever(float period) {
@@ -121,7 +121,7 @@ public class Score : MonoBehaviour {
         disableFever();
         // 使用剩餘火熱條計算獎勵
         int bonus = Mathf.RoundToInt(FinalFeverBonus * fever);
-        if (_playerData.Type == 1) {
+        if (_playerData.Type == (int) GameType.Classic) {
             int size = timeBonus.Length;
             // Classic mode adds time left per stage. Stages past the third use the last rate. For
             // example, times [12,5,3,2] give 1200+1000+750+500.
@@ -136,7 +136,7 @@ public class Score : MonoBehaviour {
         // 總分數計算
         int sum = score + bonus;
         int high = 0;
-        if (_playerData.Type == 0) {
+        if (_playerData.Type == (int) GameType.Time) {
             // 比較最高分
             if (sum > _playerData.HighTimeScore) {
                 _playerData.HighTimeScore = sum;
@@ -147,7 +147,7 @@ public class Score : MonoBehaviour {
             _rewardController.updateAchiev("timescore", sum);
             _lineTitle1.UpdateSingle("combo", _langMgr.GetText("combo"));
             _lineText1.text = highestCombo.ToString();
-        } else if (_playerData.Type == 1) {
+        } else if (_playerData.Type == (int) GameType.Classic) {
             // 比較最高記錄
             if (sum > _playerData.HighClassicScore) {
                 _playerData.HighClassicScore = sum;
@@ -162,7 +162,7 @@ public class Score : MonoBehaviour {
         _lineText2.text = sum.ToString();
         _lineText3.text = high.ToString();
         // Traking
-        string first = (_playerData.Type == 1) ? "Game:Classic:" : "Game:Time:";
+        string first = (_playerData.Type == (int) GameType.Classic) ? "Game:Classic:" : "Game:Time:";
         first += (_playerData.PhoneBoard) ? "Phone" : "Pad";
         GA.API.Design.NewEvent(first + "StageCount", stageCount);
         GA.API.Design.NewEvent(first + "Score", sum);
@@ -224,7 +224,7 @@ public class Score : MonoBehaviour {
         if (!feverOn) {
             // comboPitch cycles from 0 to 8 to index the 9 pitchRaise entries. It is frozen during
             // fever and reset to -1 by disableFever.
-            comboPitch = (++comboPitch >= 9) ? 0 : comboPitch;
+            comboPitch = (++comboPitch >= MaxComboPitch) ? 0 : comboPitch;
         }
         StartCoroutine(_soundController.PlayDelaySFX("Score_combo_01", 0.15f, 1, pitchRaise[comboPitch]));
 
