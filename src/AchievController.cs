@@ -58,7 +58,7 @@ public class AchievController : MonoBehaviour {
 			}
 		}
 
-		achievProgress.fillAmount = (float)now / (float)max;
+		achievProgress.fillAmount = (float)now / max;
 		// Clamp for display only, so 12 of 10 reads "10/10".
 		if (now > max) now = max;
 		achievValue.text = now + "/" + max;

@@ -634,8 +634,8 @@ public class BoardController : MonoBehaviour {
 		Width = 0.64f * Scale;
 		// The first column is centred on _center. For example, phone has 8 columns, Width 0.768
 		// and left = _center.x - 2.688; pad has 9 columns, Width 0.64 and left = _center.x - 2.56.
-		left = ((float)BoardCol/2f - 0.5f) * (Width * -1) + _center.position.x;
-		bottom = ((float)BoardRow/2f - 0.5f) * (Height * -1) + _center.position.y;
+		left = (BoardCol/2f - 0.5f) * (Width * -1) + _center.position.x;
+		bottom = (BoardRow/2f - 0.5f) * (Height * -1) + _center.position.y;
 	}
 	void resetUI() {
 		combo = 0;
@@ -656,7 +656,7 @@ public class BoardController : MonoBehaviour {
 	/// requires nowBoard from 1 to 40; 0 would give index -1.
 	/// </summary>
 	int setDifficulty() {
-		int diff = Mathf.CeilToInt((float)nowBoard / (float)BOARDRANGE) - 1;
+		int diff = Mathf.CeilToInt((float)nowBoard / BOARDRANGE) - 1;
 
 		// 너무 빠른 경우 -> 보드 난이도 업
 		if (boardTime < BOARD_AVERAGE[diff] - BOARD_LOWER[diff]) {
@@ -716,10 +716,10 @@ public class BoardController : MonoBehaviour {
 		Sprite[] source = new Sprite[board._count];
 		randomize(sprites);
 		leftAnimal = board._count;
-		// The division is done in integers before the cast. For example, 26 tiles with pairNumber
+		// The division is done in integers. For example, 26 tiles with pairNumber
 		// 4 gives 6 animals of 4 tiles, and the 2 leftover tiles take sprites[6]. sprites must
 		// have more than spLength entries.
-		int spLength = Mathf.FloorToInt((float)(board._count / pairNumber));
+		int spLength = Mathf.FloorToInt(board._count / pairNumber);
 		string randAnimal = _playerData.NewAnimal;
 		for (int i = 0; i < spLength; i++) {
 			if (randAnimal != string.Empty && randAnimal == sprites[i].name) {

@@ -21,7 +21,7 @@ public class IABItemUICtrl : MonoBehaviour {
     {
         sungoIcon.sprite = _sungo;
         numberText.text = _sungoNumber.ToString();
-        priceText.text = _price.ToString();
+        priceText.text = _price;
         productid = _productid;
 
         shopCtrl = _shopCtrl;

@@ -35,7 +35,7 @@ public class IAPSungoAsset : Soomla.Store.IStoreAssets
             // text parses as 0.
             currencypacklist.Add(new Soomla.Store.VirtualCurrencyPack(tmpdict["name"].ToString(), tmpdict["description"].ToString(), 
                 tmpdict["productid"].ToString(), Common.IntParse(tmpdict["currency_number"].ToString(), 0), tmpdict["currency_itemid"].ToString(), 
-                (Soomla.Store.PurchaseType)new Soomla.Store.PurchaseWithMarket(tmpdict["productid"].ToString(), Common.FloatParse(tmpdict["price"].ToString(), 0f)) ) );
+                new Soomla.Store.PurchaseWithMarket(tmpdict["productid"].ToString(), Common.FloatParse(tmpdict["price"].ToString(), 0f)) ) );
         }
         currencyPacks = currencypacklist.ToArray();
 	}

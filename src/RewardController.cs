@@ -50,7 +50,7 @@ public class RewardController : MonoBehaviour {
         achievInfo = _playerData.GetAchievInfo();
         achievItem = new Dictionary<string, AchievController>();
         rewardSprites = new Dictionary<string, Sprite>();
-        Sprite[] icons = Resources.LoadAll<Sprite>("UI/atlas/reward") as Sprite[];
+        Sprite[] icons = Resources.LoadAll<Sprite>("UI/atlas/reward");
         foreach (Sprite icon in icons) {
             // Sprites are looked up by asset name later, so two sprites with the same name in the
             // atlas folder would throw here.

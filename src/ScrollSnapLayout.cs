@@ -18,7 +18,6 @@ public class ScrollSnapLayout : MonoBehaviour {
 
 
         var rt = GetComponent<RectTransform>();
-        rt = GetComponent<RectTransform>();
         rt.anchorMin = new Vector2(0, 1);
         rt.anchorMax = new Vector2(0, 1);
         rt.pivot = new Vector2(0, 1);
