@@ -123,7 +123,7 @@ public class BoardController : MonoBehaviour {
 		TextAsset boardText = Resources.Load("Data/pad") as TextAsset;
 		var boardDict = Json.Deserialize(boardText.ToString()) as Dictionary<string, System.Object>;
 		foreach (string key in boardDict.Keys) {
-			int pair = 0;
+			int tileCount = 0;
 			// The layout is indexed [column, row], the reverse of the JSON nesting. Every later
 			// lookup in animalInfo keeps that order.
 			boardMap.Add(key, new Board(PADCOL, PADROW));
@@ -133,13 +133,13 @@ public class BoardController : MonoBehaviour {
 				for (int j = 0; j < (PADCOL); j++) {
 					boardMap[key]._layout[j,i] = System.Convert.ToChar(colList[j]);
 					if (boardMap[key]._layout[j,i] == '1') {
-						pair++;
+						tileCount++;
 					}
 				}
 			}
 			// _count is the number of tile cells, not pairs. createBoard splits it into groups of
 			// pairNumber.
-			boardMap[key]._count = pair;
+			boardMap[key]._count = tileCount;
 		}
 		padBoard = new Board[boardMap.Count];
 		// Board order follows dictionary enumeration of the JSON keys. nowBoard indexes into this
@@ -151,7 +151,7 @@ public class BoardController : MonoBehaviour {
 		boardText = Resources.Load("Data/phone") as TextAsset;
 		boardDict = Json.Deserialize(boardText.ToString()) as Dictionary<string, System.Object>;
 		foreach (string key in boardDict.Keys) {
-			int pair = 0;
+			int tileCount = 0;
 			boardMap.Add(key, new Board(PHONECOL, PHONEROW));
 			var rowList = boardDict[key] as List<System.Object>;
 			for (int i = 0; i < (PHONEROW); i++) {
@@ -159,11 +159,11 @@ public class BoardController : MonoBehaviour {
 				for (int j = 0; j < (PHONECOL); j++) {
 					boardMap[key]._layout[j,i] = System.Convert.ToChar(colList[j]);
 					if (boardMap[key]._layout[j,i] == '1') {
-						pair++;
+						tileCount++;
 					}
 				}
 			}
-			boardMap[key]._count = pair;
+			boardMap[key]._count = tileCount;
 		}
 		phoneBoard = new Board[boardMap.Count];
 		boardMap.Values.CopyTo(phoneBoard, 0);
@@ -655,7 +655,7 @@ public class BoardController : MonoBehaviour {
 	/// A fast clear moves one band up and a slow one moves one band down, clamped to 0 to 3. This
 	/// requires nowBoard from 1 to 40; 0 would give index -1.
 	/// </summary>
-	int setDifficulty() {
+	int getDifficulty() {
 		int diff = Mathf.CeilToInt((float)nowBoard / BOARDRANGE) - 1;
 
 		// 너무 빠른 경우 -> 보드 난이도 업
@@ -681,7 +681,7 @@ public class BoardController : MonoBehaviour {
 				// time.
 				timeLeft = TIME;
 			} else {
-				diff = setDifficulty();
+				diff = getDifficulty();
 			}
 			// The upper bound of Random.Range is exclusive, so band 2 picks boards 21 to 30.
 			nowBoard = Random.Range(diff * BOARDRANGE + 1, (diff+1) * BOARDRANGE + 1);
